@@ -92,6 +92,7 @@ namespace IM.Common
         }
     }
 
+    [StructLayout(LayoutKind.Sequential)]
     public class IMProtocolHead : IProtocol, ISerial
     {
         public UInt32 uDataLength;

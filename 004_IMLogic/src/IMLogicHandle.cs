@@ -127,7 +127,7 @@ namespace IM.Logic
 			IMProtocolDef protocolDef = (IMProtocolDef)BitConverter.ToUInt16(m_byTempParseBuffer,4);
 			switch(protocolDef)
 			{
-				case (IMProtocolDef.enumIMProtocolDef_c2s_account_verify):
+				case (IMProtocolDef.im_c2s_account_verify):
 				{
 					nRst = ProcessUserLogin(m_byTempParseBuffer);
 					break;
@@ -202,11 +202,11 @@ namespace IM.Logic
 			bool bVerifyRst = m_imDatabase.VerifyAccount(strAccount, strPwd, ref account_id);
 
 			s2c_account_verify_result s2c_account_verify_result = m_protocolMgr.s2c_account_verify_result;
-			s2c_account_verify_result.nVerifyResult = (int)IMActionResultDef.enumIMActionResultDef_invalid_account;
+			s2c_account_verify_result.nVerifyResult = (int)IMResult.err_im_account_or_pwd;
 			s2c_account_verify_result.szAccount = strAccount;
 			if (bVerifyRst)
 			{
-				s2c_account_verify_result.nVerifyResult = (int)IMActionResultDef.enumIMActionResultDef_success;
+				s2c_account_verify_result.nVerifyResult = (int)IMResult.im_success;
 				m_imDatabase.GetAccountDetail(ref s2c_account_verify_result,account_id);
 			}
 				

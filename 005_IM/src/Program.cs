@@ -22,14 +22,29 @@ namespace IM
 
             imServer.StartServer();
 
-            // Only prints the menu. No input is read for these options.
+            // Prints the menu, then runs each typed command. When input ends, Main returns and the
+            // server's foreground threads keep it serving.
             UseControl();
-
-
-
-            // Any key press ends Main. The timeout thread is a foreground thread, so the process
-            // keeps running.
-            Console.ReadKey();
+            string strLine;
+            while ((strLine = Console.ReadLine()) != null)
+            {
+                switch (strLine.Trim())
+                {
+                    case "1":
+                        Console.WriteLine(imServer.LoadConfig() ? "reload config succeeded" : "reload config failed");
+                        break;
+                    case "2":
+                        imServer.PrintStatistic();
+                        break;
+                    case "3":
+                        Console.WriteLine("stop server");
+                        Environment.Exit(0);
+                        break;
+                    default:
+                        UseControl();
+                        break;
+                }
+            }
         }
 
         private static void UseControl()

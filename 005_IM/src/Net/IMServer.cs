@@ -103,7 +103,7 @@ namespace IM.Net
 
         }
 
-        private bool LoadConfig()
+        public bool LoadConfig()
         {          
             // Values are fixed here, so LoadConfig always succeeds.
             m_configInfo.m_nConnTimeout = 30;
@@ -428,6 +428,23 @@ namespace IM.Net
 
         private void WriteErrorLog(string strErr)
         {
+        }
+
+        /// <summary>
+        /// Prints the clients connected now, the slots on the used list, and the connections
+        /// accepted since start.
+        /// </summary>
+        public void PrintStatistic()
+        {
+            int nUsedCount = 0;
+            lock (m_socketInfos)
+            {
+                for (int index = m_nUsedHeaderIndex; index != -1; index = m_socketInfos[index].m_nNextIndex)
+                {
+                    nUsedCount++;
+                }
+            }
+            Console.WriteLine("clients connected: " + nUsedCount + ", connections accepted: " + m_nClientSocketCount);
         }
 
         /// <summary>

@@ -1,0 +1,97 @@
+using System;
+using System.Net.Sockets;
+using System.Threading;
+using IM.Common;
+using Xunit;
+
+namespace IM.Tests
+{
+    public class ServerTests
+    {
+        [Fact]
+        public void LoginIsVerifiedAgainstTheDatabase()
+        {
+            string strAccount = ServerProcess.AddAccount("secret", true);
+            using (ServerProcess server = new ServerProcess())
+            using (TcpClient client = ServerProcess.Connect())
+            {
+                client.GetStream().Write(ServerProcess.LoginPacket(strAccount, "secret"));
+                s2c_account_verify_result result = ServerProcess.ReadResult(client);
+                Assert.Equal((int)IMResult.im_success, result.nVerifyResult);
+                Assert.Equal(strAccount, result.szAccount);
+                Assert.Equal("pet " + strAccount, result.szPetName);
+                Assert.Equal(7, result.nGrade);
+                Assert.Equal("127.0.0.1", result.szLastLoginIP);
+                Assert.Equal("motto of " + strAccount, result.szMotto);
+                Assert.Equal(new object[] { 1, 1990, 5, 6, 36 }, new object[] { (int)result.bSex, result.nYear, (int)result.bMonth, (int)result.bDay, (int)result.bAge });
+                Assert.Equal(new[] { "X", "Leo", "AB", "China", "Sichuan", "Chengdu" },
+                    new[] { result.szXiaoSheng, result.szStar, result.szBlood, result.szCountry, result.szProvince, result.szCity });
+
+                client.GetStream().Write(ServerProcess.LoginPacket(strAccount, "wrong"));
+                Assert.Equal((int)IMResult.err_im_account_or_pwd, ServerProcess.ReadResult(client).nVerifyResult);
+            }
+        }
+
+        [Fact]
+        public void PacketsAreFramedAcrossAndWithinReceives()
+        {
+            string strAccount = ServerProcess.AddAccount("secret", false);
+            byte[] byLogin = ServerProcess.LoginPacket(strAccount, "secret");
+            c2s_account_verify unknown = new c2s_account_verify();
+            unknown.ProtocolId = 99;
+            using (ServerProcess server = new ServerProcess())
+            using (TcpClient client = ServerProcess.Connect())
+            {
+                NetworkStream stream = client.GetStream();
+                // One packet in two sends is answered once it is whole.
+                stream.Write(byLogin, 0, 50);
+                Thread.Sleep(300);
+                stream.Write(byLogin, 50, byLogin.Length - 50);
+                Assert.Equal(strAccount, ServerProcess.ReadResult(client).szAccount);
+
+                // An unknown protocol gets no reply; two packets in one send get two.
+                byte[] byBatch = new byte[byLogin.Length * 2];
+                Array.Copy(byLogin, byBatch, byLogin.Length);
+                Array.Copy(byLogin, 0, byBatch, byLogin.Length, byLogin.Length);
+                stream.Write(unknown.ToBytes());
+                stream.Write(byBatch);
+                Assert.Equal((int)IMResult.im_success, ServerProcess.ReadResult(client).nVerifyResult);
+                Assert.Equal((int)IMResult.im_success, ServerProcess.ReadResult(client).nVerifyResult);
+            }
+        }
+
+        [Fact]
+        public void TypedCommandsRunTheMenu()
+        {
+            using (ServerProcess server = new ServerProcess())
+            using (TcpClient client = ServerProcess.Connect())
+            {
+                Thread.Sleep(300);
+                server.Type("2");
+                server.WaitForLine("clients connected: 1, connections accepted: 1");
+                server.Type("1");
+                server.WaitForLine("reload config succeeded");
+                server.Type("help");
+                server.WaitForLine("3. stop server", 2);
+                server.Type("3");
+                Assert.True(server.Process.WaitForExit(10000));
+            }
+        }
+
+        [Fact]
+        public void ServerKeepsServingWhenInputEnds()
+        {
+            string strAccount = ServerProcess.AddAccount("secret", false);
+            using (ServerProcess server = new ServerProcess())
+            {
+                server.Process.StandardInput.Close();
+                Thread.Sleep(500);
+                using (TcpClient client = ServerProcess.Connect())
+                {
+                    client.GetStream().Write(ServerProcess.LoginPacket(strAccount, "secret"));
+                    Assert.Equal((int)IMResult.im_success, ServerProcess.ReadResult(client).nVerifyResult);
+                }
+            }
+        }
+    }
+}
