@@ -250,9 +250,7 @@ namespace IM.Common
             m_nInnerFlag = (InnerFlag)szBuffer[nOffset];
             nOffset += sizeof(byte);
 
-            // Reads only 4 bytes into the 8-byte count, so values at or above 2^32 do not survive
-            // a round trip.
-            m_nRecvPackCount = BitConverter.ToUInt32(szBuffer, nOffset);
+            m_nRecvPackCount = BitConverter.ToUInt64(szBuffer, nOffset);
         }
     }
     #endregion

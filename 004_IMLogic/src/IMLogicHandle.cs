@@ -109,6 +109,7 @@ namespace IM.Logic
 		private void WriteInfoLog(string strInfo)
 		{
 			// 日志输出
+			Console.WriteLine(strInfo);
 		}
 
 		/// <summary>
@@ -202,6 +203,7 @@ namespace IM.Logic
 			bool bVerifyRst = m_imDatabase.VerifyAccount(strAccount, strPwd, ref account_id);
 
 			s2c_account_verify_result s2c_account_verify_result = m_protocolMgr.s2c_account_verify_result;
+			s2c_account_verify_result.Init();
 			s2c_account_verify_result.nVerifyResult = (int)IMResult.err_im_account_or_pwd;
 			s2c_account_verify_result.szAccount = strAccount;
 			if (bVerifyRst)

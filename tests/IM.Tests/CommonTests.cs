@@ -7,6 +7,22 @@ namespace IM.Tests
     public class CommonTests
     {
         [Fact]
+        public void NetHeaderRoundTripKeepsEveryField()
+        {
+            NetHeader header = new NetHeader();
+            header.m_nSocketIndex = 42;
+            header.m_createTime = DateTime.Now.ToFileTime();
+            header.m_uSocketCount = 7;
+            header.m_nRecvPackCount = (1UL << 32) + 5;
+            byte[] szBuffer = new byte[NetHeader.SIZE + 3];
+            header.ToBytes(szBuffer, 3);
+
+            NetHeader read = new NetHeader();
+            read.FromBytes(szBuffer, 3);
+            Assert.Equal(header, read);
+        }
+
+        [Fact]
         public void RingBufferReturnsPacksThatWrapPastTheEnd()
         {
             RingBuffer ringBuffer = new RingBuffer(64);

@@ -12,6 +12,7 @@ namespace IM.Tests
         public void LoginIsVerifiedAgainstTheDatabase()
         {
             string strAccount = ServerProcess.AddAccount("secret", true);
+            string strNoDetail = ServerProcess.AddAccount("secret", false);
             using (ServerProcess server = new ServerProcess())
             using (TcpClient client = ServerProcess.Connect())
             {
@@ -27,8 +28,19 @@ namespace IM.Tests
                 Assert.Equal(new[] { "X", "Leo", "AB", "China", "Sichuan", "Chengdu" },
                     new[] { result.szXiaoSheng, result.szStar, result.szBlood, result.szCountry, result.szProvince, result.szCity });
 
+                // A failed login after a successful one carries none of the other account's details.
                 client.GetStream().Write(ServerProcess.LoginPacket(strAccount, "wrong"));
-                Assert.Equal((int)IMResult.err_im_account_or_pwd, ServerProcess.ReadResult(client).nVerifyResult);
+                result = ServerProcess.ReadResult(client);
+                Assert.Equal((int)IMResult.err_im_account_or_pwd, result.nVerifyResult);
+                Assert.Equal("", result.szPetName);
+                Assert.Equal("", result.szCity);
+
+                client.GetStream().Write(ServerProcess.LoginPacket(strAccount, "secret"));
+                ServerProcess.ReadResult(client);
+                client.GetStream().Write(ServerProcess.LoginPacket(strNoDetail, "secret"));
+                result = ServerProcess.ReadResult(client);
+                Assert.Equal((int)IMResult.im_success, result.nVerifyResult);
+                Assert.Equal("", result.szMotto);
             }
         }
 
@@ -57,6 +69,7 @@ namespace IM.Tests
                 stream.Write(byBatch);
                 Assert.Equal((int)IMResult.im_success, ServerProcess.ReadResult(client).nVerifyResult);
                 Assert.Equal((int)IMResult.im_success, ServerProcess.ReadResult(client).nVerifyResult);
+                server.WaitForLine("unsuport protocol");
             }
         }
 

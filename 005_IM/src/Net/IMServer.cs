@@ -330,6 +330,7 @@ namespace IM.Net
                 if (e.BytesTransferred>0 && e.SocketError == SocketError.Success)
                 {
                     m_socketInfos[nSocketInfoIndex].m_lastRecvTime = DateTime.Now;
+                    m_socketInfos[nSocketInfoIndex].m_bSendData = true;
                     m_socketInfos[nSocketInfoIndex].m_nReadEndIndex += e.BytesTransferred;
 
                     // Bytes received but not yet passed on. They lie between ReadBegin and
@@ -424,10 +425,12 @@ namespace IM.Net
 
         private void WriteInfoLog(string strInfo)
         {
+            Console.WriteLine(strInfo);
         }
 
         private void WriteErrorLog(string strErr)
         {
+            Console.WriteLine(strErr);
         }
 
         /// <summary>
