@@ -58,7 +58,7 @@ namespace IM.Tests
             DateTime deadline = DateTime.Now.AddSeconds(20);
             while (CountLines(strText) < nCount)
             {
-                Assert.True(DateTime.Now < deadline, "no line \"" + strText + "\" in: " + string.Join("\n", m_lines));
+                Assert.True(DateTime.Now < deadline, "no line \"" + strText + "\"");
                 Thread.Sleep(50);
             }
         }
