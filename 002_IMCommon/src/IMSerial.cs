@@ -23,7 +23,7 @@ namespace IM.Common
             BinaryWriter writer = new BinaryWriter(mem);
             Save(ref writer);
             writer.Close();
-            return mem.GetBuffer();
+            return mem.ToArray();
         }
 
         public void FromBytes(byte[] buffer)

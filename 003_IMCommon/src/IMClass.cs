@@ -32,9 +32,8 @@ namespace IM.Common
             Save(ref writer);
 
             writer.Close();
-            // GetBuffer returns the whole internal array, which can be longer than the written
-            // data.
-            return ms.GetBuffer();
+            // ToArray copies only the written data, where GetBuffer can return spare capacity.
+            return ms.ToArray();
         }
 
         public void FromBytes(byte[] buffer)
@@ -175,11 +174,8 @@ namespace IM.Common
 
     public enum InnerFlag : byte
     {
-        /// <summary>
-        /// Shares the value 101 with INNERFLAG_CLEAR_CLIENT, so the two cannot be told apart.
-        /// </summary>
         INNERFLAG_NONE = 101,
-        INNERFLAG_CLEAR_CLIENT = 101,                //清理客户端，逻辑因协议缘故请求断开
+        INNERFLAG_CLEAR_CLIENT = 102,                //清理客户端，逻辑因协议缘故请求断开
         INNERFLAG_LOGIC_REQUEST_CLOSE_SOCKET = 103,  //逻辑请求网关断开
         INNERFLAG_NOTIFY_SOCKET_CLOSE = 104,                 //投递原子到服务端，对方的连接断开了，
     }
