@@ -31,7 +31,7 @@ namespace IM.Logic
         /// <returns>查找结果</returns>
         public int FindSession(string strAccount,ref Session session)
         {
-            int nRst = 0;
+            int nRst = -1;
 
             // 参数检查
             if (strAccount == null)
