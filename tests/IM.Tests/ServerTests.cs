@@ -69,7 +69,51 @@ namespace IM.Tests
                 stream.Write(byBatch);
                 Assert.Equal((int)IMResult.im_success, ServerProcess.ReadResult(client).nVerifyResult);
                 Assert.Equal((int)IMResult.im_success, ServerProcess.ReadResult(client).nVerifyResult);
+
+                // A whole packet and the start of the next in one send, then the rest.
+                stream.Write(byBatch, 0, byLogin.Length + 50);
+                Thread.Sleep(300);
+                stream.Write(byBatch, byLogin.Length + 50, byLogin.Length - 50);
+                Assert.Equal((int)IMResult.im_success, ServerProcess.ReadResult(client).nVerifyResult);
+                Assert.Equal((int)IMResult.im_success, ServerProcess.ReadResult(client).nVerifyResult);
                 server.WaitForLine("unsuport protocol");
+            }
+        }
+
+        [Fact]
+        public void ClientsThatLeaveOrFloodDoNotStopTheServer()
+        {
+            string strAccount = ServerProcess.AddAccount("secret", false);
+            using (ServerProcess server = new ServerProcess())
+            {
+                // The reply finds its client gone and its slot free.
+                using (TcpClient gone = ServerProcess.Connect())
+                {
+                    gone.LingerState = new LingerOption(true, 0);
+                    gone.GetStream().Write(ServerProcess.LoginPacket(strAccount, "secret"));
+                }
+                Thread.Sleep(500);
+                using (TcpClient client = ServerProcess.Connect())
+                {
+                    client.GetStream().Write(ServerProcess.LoginPacket(strAccount, "secret"));
+                    Assert.Equal((int)IMResult.im_success, ServerProcess.ReadResult(client).nVerifyResult);
+                }
+
+                // Small packets of an unknown protocol, sent faster than they are read, so that
+                // receives keep completing at once.
+                byte[] byFlood = new byte[1000000];
+                for (int i = 0; i < byFlood.Length; i += 100)
+                {
+                    BitConverter.GetBytes(100).CopyTo(byFlood, i);
+                    BitConverter.GetBytes((ushort)99).CopyTo(byFlood, i + 4);
+                }
+                using (TcpClient flood = ServerProcess.Connect())
+                {
+                    for (int i = 0; i < 1500; i++)
+                        flood.GetStream().Write(byFlood);
+                }
+                server.Type("2");
+                server.WaitForLine("clients connected:");
             }
         }
 

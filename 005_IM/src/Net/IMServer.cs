@@ -116,7 +116,7 @@ namespace IM.Net
             m_configInfo.m_nWriteStatTime = 50000;
             m_configInfo.m_nSocketRecvBufLen = 10240;
             m_configInfo.m_nSocketSendBufLen = 10240;
-            m_configInfo.m_nCheckSocketTime = 1000;
+            m_configInfo.m_nCheckSocketTime = 1;
             m_configInfo.m_nSendTimeout = 1000;
             m_configInfo.m_nRecvTimeout = 1000;
 
@@ -229,16 +229,24 @@ namespace IM.Net
         }
 
         /// <summary>
-        /// When no slot is free, the accepted socket is not attached to any slot, and accepting
-        /// simply continues.
+        /// When no slot is free, the accepted socket is closed, and accepting simply continues.
         /// </summary>
         private void ProcessAccept(SocketAsyncEventArgs e)
         {
+            // A failed accept has no socket, so it takes no slot and accepting goes on.
+            if (e.SocketError != SocketError.Success)
+            {
+                WriteErrorLog("accept failed, " + e.SocketError);
+                PostAccept(e);
+                return;
+            }
+
             int nSocketInfoIndex = this.CreateSocketInfo();
             if (nSocketInfoIndex == -1)
             {
                 string sInnerErr = "createsocketinfo invalid index " + nSocketInfoIndex;
                 WriteErrorLog(sInnerErr);
+                this.CloseSocket(e.AcceptSocket);
             }
             else
             {
@@ -393,6 +401,7 @@ namespace IM.Net
                     {
                         Array.Copy(m_socketInfos[nSocketInfoIndex].m_szRecvBuffer, m_socketInfos[nSocketInfoIndex].m_nReadBeginIndex,
                             m_socketInfos[nSocketInfoIndex].m_szRecvBuffer, NetHeader.SIZE, nTotalDataLen);
+                        m_socketInfos[nSocketInfoIndex].m_nReadBeginIndex = NetHeader.SIZE;
                         m_socketInfos[nSocketInfoIndex].m_nReadEndIndex = (int)nTotalDataLen + NetHeader.SIZE;
                     }
 
@@ -400,11 +409,11 @@ namespace IM.Net
                     // of the buffer.
                     e.SetBuffer(m_socketInfos[nSocketInfoIndex].m_nReadEndIndex, m_configInfo.m_nSocketRecvBufLen - m_socketInfos[nSocketInfoIndex].m_nReadEndIndex);
                    
-                    // Synchronous completions recurse, so a client that sends fast can make this
-                    // call itself many times over.
+                    // A synchronous completion is handed to the thread pool rather than handled by a
+                    // nested call, so a client that sends fast cannot run the stack out.
                     if(!m_socketInfos[nSocketInfoIndex].m_socket.ReceiveAsync(e))
                     {
-                        this.ReceiveClientData(e);
+                        ThreadPool.QueueUserWorkItem(delegate { this.ReceiveClientData(e); });
                     }
 
 
@@ -624,12 +633,16 @@ namespace IM.Net
             {
                 string strInfo = "senddata failed socket index " + nIndex;
                 WriteInfoLog(strInfo);
-                ClearSocketInfo(nIndex);
+                // As in CheckTimeout, the slot is only marked unused and its socket closed. The
+                // receive then releases it, so a slot is never released twice.
+                m_socketInfos[nIndex].m_bUsed = false;
+                this.CloseSocket(m_socketInfos[nIndex].m_socket);
             }
             catch (System.Exception exc)
             {
                 WriteInfoLog(exc.Message);
-                ClearSocketInfo(nIndex);
+                m_socketInfos[nIndex].m_bUsed = false;
+                this.CloseSocket(m_socketInfos[nIndex].m_socket);
             }
             return 0;
         }
