@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
 # Installs MariaDB where it is missing, starts it, gives root the password that
-# 001_IMDB/src/Database.cs connects with and loads 001_IMDB/schema.sql into its database.
+# IM.DB/src/Database.cs connects with and loads IM.DB/schema.sql into its database.
 set -euo pipefail
 cd "$(dirname "$0")"
 if ! dpkg -s mariadb-server >/dev/null 2>&1; then
@@ -10,4 +10,4 @@ fi
 service mariadb start
 # The socket login stays, so this script runs again on a machine where it ran before.
 mariadb -uroot -e "ALTER USER root@localhost IDENTIFIED VIA unix_socket OR mysql_native_password USING PASSWORD('<password>')"
-mariadb -uroot mysql < 001_IMDB/schema.sql
+mariadb -uroot mysql < IM.DB/schema.sql
