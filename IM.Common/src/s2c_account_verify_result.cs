@@ -37,7 +37,7 @@ namespace IM.Common
         public void Init()
         {
             // Marks this message type, so both sides must use the same id.
-            ProtocolId = 12;
+            ProtocolId = (ushort)IMProtocolDef.im_s2c_account_verify_result;
             // Strings start empty rather than null, so a fresh object can be saved at once.
             szAccount = string.Empty;
             szPetName = string.Empty;
