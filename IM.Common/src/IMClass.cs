@@ -57,7 +57,7 @@ namespace IM.Common
             {
                 // A cut can split a multi-byte UTF-8 character; ReadString then decodes the broken
                 // bytes as replacement text.
-                buffer[nCount - 1] = (byte)0;
+                buffer[nCount - 1] = 0;
                 writer.Write(buffer, 0, nCount);
             }
             else
@@ -67,7 +67,7 @@ namespace IM.Common
                 if (buffer.Length > 0)
                     writer.Write(buffer);
                 else
-                    temp[0] = (byte)0;
+                    temp[0] = 0;
 
                 writer.Write(temp);
             }
