@@ -201,34 +201,34 @@ namespace IM.Common
         /// </summary>
         public void ToBytes(byte[] szBuffer, int nOffset)
         {
-            byte[] nSize = BitConverter.GetBytes(m_nSocketIndex);
-            for (int i = 0; i < nSize.Length; i++)
+            byte[] szField = BitConverter.GetBytes(m_nSocketIndex);
+            for (int i = 0; i < szField.Length; i++)
             {
-                szBuffer[i + nOffset] = nSize[i];
+                szBuffer[i + nOffset] = szField[i];
             }
-            nOffset += nSize.Length;
+            nOffset += szField.Length;
 
-            nSize = BitConverter.GetBytes(m_createTime);
-            for (int i = 0; i < nSize.Length; i++)
+            szField = BitConverter.GetBytes(m_createTime);
+            for (int i = 0; i < szField.Length; i++)
             {
-                szBuffer[i + nOffset] = nSize[i];
+                szBuffer[i + nOffset] = szField[i];
             }
-            nOffset += nSize.Length;
+            nOffset += szField.Length;
 
-            nSize = BitConverter.GetBytes(m_uSocketCount);
-            for (int i = 0; i < nSize.Length; i++)
+            szField = BitConverter.GetBytes(m_uSocketCount);
+            for (int i = 0; i < szField.Length; i++)
             {
-                szBuffer[i + nOffset] = nSize[i];
+                szBuffer[i + nOffset] = szField[i];
             }
-            nOffset += nSize.Length;
+            nOffset += szField.Length;
 
             szBuffer[nOffset] = (byte)m_nInnerFlag;
             nOffset += sizeof(byte);
 
-            nSize = BitConverter.GetBytes(m_nRecvPackCount);
-            for (int i = 0; i < nSize.Length; i++)
+            szField = BitConverter.GetBytes(m_nRecvPackCount);
+            for (int i = 0; i < szField.Length; i++)
             {
-                szBuffer[i + nOffset] = nSize[i];
+                szBuffer[i + nOffset] = szField[i];
             }
         }
 
