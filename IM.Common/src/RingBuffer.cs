@@ -9,12 +9,12 @@ namespace IM.Common
         /// <summary>
         /// Used when the constructor gets a size of zero or less; 1048576 bytes is 1 MiB.
         /// </summary>
-        const int DEFUALT_BUF_SIZE = 1048576;
+        const int DEFAULT_BUF_SIZE = 1048576;
         /// <summary>
         /// Bytes always kept free so a full buffer never makes the end index catch up with the
         /// begin index, which would read as empty.
         /// </summary>
-        const int DEFUALT_SPACE_SIZE = 8;
+        const int DEFAULT_SPACE_SIZE = 8;
 
         //开始索引
         int m_nBeginIndex;
@@ -29,7 +29,7 @@ namespace IM.Common
         public RingBuffer(int nBufSize)
         {
             if (nBufSize <= 0)
-                nBufSize = DEFUALT_BUF_SIZE;
+                nBufSize = DEFAULT_BUF_SIZE;
 
             m_nSize = nBufSize;
             m_buffer = new byte[m_nSize];
@@ -113,7 +113,7 @@ namespace IM.Common
                 nSize = m_nSize - (nEnd - nBegin);
             }
 
-            nSize -= DEFUALT_SPACE_SIZE;
+            nSize -= DEFAULT_SPACE_SIZE;
 
             // Example: with a size of 100 and 30 bytes used, 70 - 8 = 62 are usable, so payloads
             // up to 58 bytes fit once the prefix is added.
@@ -193,7 +193,7 @@ namespace IM.Common
                 nSize = nBegin - nEnd;
             }
 
-            nSize -= DEFUALT_SPACE_SIZE;
+            nSize -= DEFAULT_SPACE_SIZE;
             if (nSize < 0)
                 return true;
 
