@@ -68,7 +68,7 @@ namespace IM.Net
     struct ConfigInfo
     {
         public int m_nListenPort;        
-        public IPAddress m_nListenAddr;
+        public IPAddress m_listenAddr;
         public int m_nMaxConnClients;    
         public int m_nSocketTimeout;
         public int m_nConnTimeout;
@@ -107,7 +107,7 @@ namespace IM.Net
         {          
             // Values are fixed here, so LoadConfig always succeeds.
             m_configInfo.m_nConnTimeout = 30;
-            m_configInfo.m_nListenAddr = IPAddress.Parse("127.0.0.1");
+            m_configInfo.m_listenAddr = IPAddress.Parse("127.0.0.1");
             m_configInfo.m_nListenPort = 10002;
             m_configInfo.m_nMaxClientLen = 10240;
             m_configInfo.m_nMaxConnClients = 10000;
@@ -132,7 +132,7 @@ namespace IM.Net
                 return false;
             }
 
-            m_localEndPoint = new IPEndPoint(m_configInfo.m_nListenAddr, m_configInfo.m_nListenPort);
+            m_localEndPoint = new IPEndPoint(m_configInfo.m_listenAddr, m_configInfo.m_nListenPort);
 
             //socket info数组初始化 
             InitSocketInfo();
@@ -174,8 +174,8 @@ namespace IM.Net
 
 
             ThreadStart threadStart = new ThreadStart(this.CheckTimeout);
-            Thread theadCheckSocket = new Thread(threadStart);
-            theadCheckSocket.Start();
+            Thread threadCheckSocket = new Thread(threadStart);
+            threadCheckSocket.Start();
         }
 
         /// <summary>
