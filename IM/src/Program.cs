@@ -13,8 +13,7 @@ namespace IM
             IMServer imServer = new IMServer();
             Console.WriteLine("start server...");
 
-            bool bRet = imServer.Initialize();
-            if(!bRet)
+            if(!imServer.Initialize())
             {
                 Console.WriteLine("start server initialize failed\n");
                 return;

@@ -125,8 +125,7 @@ namespace IM.Net
 
         public bool Initialize()
         {
-            bool bRet = LoadConfig();
-            if(!bRet)
+            if(!LoadConfig())
             {
                 Console.WriteLine("initialize failed, LoadConfig");
                 return false;
@@ -154,8 +153,7 @@ namespace IM.Net
             m_handleServer = IMLogicMgr.CreateLogicServer(this);
             if(null == m_handleServer)
             {
-                string strErr = "load logic dll failed";
-                WriteErrorLog(strErr);
+                WriteErrorLog("load logic dll failed");
                 return false;
             }
 
@@ -216,8 +214,7 @@ namespace IM.Net
 
             // False means the accept finished synchronously, and Completed will not fire, so it is
             // handled inline.
-            bool bRetStart = m_listenSocket.AcceptAsync(acceptArgs);
-            if(!bRetStart)
+            if(!m_listenSocket.AcceptAsync(acceptArgs))
             {
                 this.ProcessAccept(acceptArgs);
             }
@@ -244,8 +241,7 @@ namespace IM.Net
             int nSocketInfoIndex = this.CreateSocketInfo();
             if (nSocketInfoIndex == -1)
             {
-                string sInnerErr = "createsocketinfo invalid index " + nSocketInfoIndex;
-                WriteErrorLog(sInnerErr);
+                WriteErrorLog("createsocketinfo invalid index " + nSocketInfoIndex);
                 this.CloseSocket(e.AcceptSocket);
             }
             else
@@ -355,8 +351,7 @@ namespace IM.Net
                         if(nPackageLen > m_configInfo.m_nMaxClientLen
                             || nPackageLen > m_configInfo.m_nSocketRecvBufLen - NetHeader.SIZE)
                         {
-                            string strErr = "client package too big, " + nPackageLen;
-                            WriteErrorLog(strErr);
+                            WriteErrorLog("client package too big, " + nPackageLen);
                             ClearSocketInfo(nSocketInfoIndex);
                             return;
                         }
@@ -366,8 +361,7 @@ namespace IM.Net
                         }
                         else if (nPackageLen > nTotalDataLen)
                         {
-                            string strErr1 = "recv part package, left " + (nPackageLen - nTotalDataLen);
-                            WriteInfoLog(strErr1);
+                            WriteInfoLog("recv part package, left " + (nPackageLen - nTotalDataLen));
                             break;
                         }
                         else 
@@ -467,8 +461,7 @@ namespace IM.Net
         {
             if(nIndex<0 || nIndex>m_configInfo.m_nMaxConnClients)
             {
-                string strInfo = "clearsocketinfo , invalid index " + nIndex;
-                WriteInfoLog(strInfo);
+                WriteInfoLog("clearsocketinfo , invalid index " + nIndex);
                 return;
             }
 
@@ -505,8 +498,7 @@ namespace IM.Net
                 m_socketInfos[nIndex].m_socketArgs.UserToken = -1;
                 m_pool.Push(m_socketInfos[nIndex].m_socketArgs);
 
-                Socket s = m_socketInfos[nIndex].m_socket;
-                this.CloseSocket(s);
+                this.CloseSocket(m_socketInfos[nIndex].m_socket);
 
             }
         }
@@ -552,11 +544,9 @@ namespace IM.Net
                         {
                             if(ss.TotalSeconds > m_configInfo.m_nSocketTimeout)
                             {
-                                string strInfo = "client has not send a package in "+ss +"seonds";
-                                WriteInfoLog(strInfo);
-                                Socket s = m_socketInfos[index].m_socket;
+                                WriteInfoLog("client has not send a package in "+ss +"seonds");
                                 m_socketInfos[index].m_bUsed = false;
-                                this.CloseSocket(s);
+                                this.CloseSocket(m_socketInfos[index].m_socket);
                                 
                             }
                         }
@@ -564,11 +554,9 @@ namespace IM.Net
                         {
                             if(ss.TotalSeconds > m_configInfo.m_nConnTimeout)
                             {
-                                string strInfo = "client connect server, has not send a package " + ss + "seonds";
-                                WriteInfoLog(strInfo);
+                                WriteInfoLog("client connect server, has not send a package " + ss + "seonds");
                                 m_socketInfos[index].m_bUsed = false;
-                                Socket s = m_socketInfos[index].m_socket;
-                                this.CloseSocket(s);
+                                this.CloseSocket(m_socketInfos[index].m_socket);
                             }
                         }
 
@@ -608,8 +596,7 @@ namespace IM.Net
             if(m_socketInfos[nIndex].m_netHeader.m_createTime != header.m_createTime
                 || m_socketInfos[nIndex].m_netHeader.m_uSocketCount != header.m_uSocketCount)
             {
-                string strInfo = "invalid index " + nIndex;
-                WriteInfoLog(strInfo);
+                WriteInfoLog("invalid index " + nIndex);
                 return -1;
             }
 
@@ -631,8 +618,7 @@ namespace IM.Net
             }
             catch(System.Net.Sockets.SocketException)
             {
-                string strInfo = "senddata failed socket index " + nIndex;
-                WriteInfoLog(strInfo);
+                WriteInfoLog("senddata failed socket index " + nIndex);
                 // As in CheckTimeout, the slot is only marked unused and its socket closed. The
                 // receive then releases it, so a slot is never released twice.
                 m_socketInfos[nIndex].m_bUsed = false;
