@@ -33,11 +33,9 @@ namespace IM.Common
         //释放对象
         public int FreeObject(T t)
         {
-            int hr = 0;
             if (t == null)
             {
-                hr = -1;
-                return hr;
+                return -1;
             }
 
             lock (m_objectStack)

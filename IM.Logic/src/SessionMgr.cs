@@ -66,8 +66,6 @@ namespace IM.Logic
                 return -2;
             }
 
-            int nRst = 0;
-
             // 加锁
             lock (m_sessionTable)
             {
@@ -89,7 +87,7 @@ namespace IM.Logic
                 m_sessionTable[strAccount] = session;
             }
 
-            return nRst;
+            return 0;
         }
         /// <summary>
         /// 删除会话
