@@ -373,8 +373,8 @@ namespace IM.Net
                             // The header goes into the SIZE bytes just before the package. Those
                             // bytes are either the reserved prefix or the tail of the package
                             // already passed on, so no unread data is overwritten. For example,
-                            // with SIZE 16 and a package at offset 116, the header fills 100..115
-                            // and the logic module gets offset 100 with length package + 16.
+                            // with SIZE 25 and a package at offset 125, the header fills 100..124
+                            // and the logic module gets offset 100 with length package + 25.
                             m_socketInfos[nSocketInfoIndex].m_netHeader.ToBytes(m_socketInfos[nSocketInfoIndex].m_szRecvBuffer, m_socketInfos[nSocketInfoIndex].m_nReadBeginIndex-NetHeader.SIZE);
                             m_handleServer.OnReceiveFromClient(m_socketInfos[nSocketInfoIndex].m_szRecvBuffer, m_socketInfos[nSocketInfoIndex].m_nReadBeginIndex - NetHeader.SIZE, nPackageLen+(uint)NetHeader.SIZE);
 
