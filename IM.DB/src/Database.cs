@@ -93,8 +93,8 @@ namespace IM.DB
             MySQLCommand com = new MySQLCommand(strSql, m_mySqlConnection);
             try
             {
-                // A result whose first cell is NULL converts to 0, so 0 does not prove a row was
-                // affected; a real value of -1 cannot be told apart from failure.
+                // A statement that returns no rows, such as an insert, converts to 0, so 0 does not
+                // prove a row was affected; a real value of -1 cannot be told apart from failure.
                 iRet = Convert.ToInt32(com.ExecuteScalar());
             }
             catch (Exception)
